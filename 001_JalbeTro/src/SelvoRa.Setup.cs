@@ -57,10 +57,10 @@ internal sealed class ShortcutCheck : CheckBox {
  /// At scale 2 the box spans 0,10 to 36,46 with corner radius 10. It is filled light when checked
  /// and near black when not.
  /// </summary>
- protected override void OnPaint(PaintEventArgs e){var g=e.Graphics;g.Clear(Color.Black);g.SmoothingMode=SmoothingMode.AntiAlias;float k=DesignScale;using(var fill=new SolidBrush(Checked?Color.FromArgb(242,242,242):Color.FromArgb(9,9,9)))using(var stroke=new Pen(Color.FromArgb(150,150,150),k))using(var box=InstallerForm.Round(new RectangleF(0,5*k,18*k,18*k),5*k)){g.FillPath(fill,box);g.DrawPath(stroke,box);}
+ protected override void OnPaint(PaintEventArgs e){var g=e.Graphics;g.Clear(Color.Black);g.SmoothingMode=SmoothingMode.AntiAlias;float k=DesignScale;using(var fill=new SolidBrush(Checked?Color.FromArgb(242,242,242):Color.FromArgb(9,9,9)))using(var stroke=new Pen(Color.FromArgb(150,150,150),k))using(var box=BrandDrawing.Round(new RectangleF(0,5*k,18*k,18*k),5*k)){g.FillPath(fill,box);g.DrawPath(stroke,box);}
   if(Checked){using(var tick=new Pen(Color.FromArgb(8,8,8),1.5f*k){StartCap=LineCap.Round,EndCap=LineCap.Round})g.DrawLines(tick,new[]{new PointF(4*k,14*k),new PointF(7*k,17*k),new PointF(14*k,10*k)});}
   // The text starts 30 units in, past the 18-unit box, in a band 29 units high.
-  InstallerForm.DrawText(g,Text,13*k,FontStyle.Regular,Color.FromArgb(150,150,150),new RectangleF(30*k,0,Width-30*k,29*k),false);
+  BrandDrawing.DrawText(g,Text,13*k,FontStyle.Regular,Color.FromArgb(150,150,150),new RectangleF(30*k,0,Width-30*k,29*k),false);
   if(Focused&&ShowFocusCues)ControlPaint.DrawFocusRectangle(g,ClientRectangle,Color.FromArgb(180,180,180),BackColor);
  }
 }

@@ -2,14 +2,26 @@
  * The installer window, laid out on a fixed 840 by 680 design canvas that is scaled uniformly and
  * centred in the client area, as UpdateForm does with its own canvas. The folder, status, progress
  * and installed state are fields that OnPaint draws; ChangeButton, InstallButton and
- * DesktopShortcut are the controls, placed on the same canvas.
+ * DesktopShortcut are the controls, placed on the same canvas. Install runs the steps on a worker
+ * and reports on the form's own thread; once completed, the same button opens the written ONIX.exe.
  */
-using System; using System.Drawing; using System.Drawing.Drawing2D; using System.IO; using System.Windows.Forms;
+using System; using System.Diagnostics; using System.Drawing; using System.Drawing.Drawing2D; using System.IO; using System.Threading; using System.Threading.Tasks; using System.Windows.Forms;
 internal sealed class InstallerForm : Form {
  static readonly Color muted=Color.FromArgb(150,150,150), white=Color.FromArgb(242,242,242);
  internal readonly SetupButton ChangeButton,InstallButton; internal readonly ShortcutCheck DesktopShortcut; readonly Bitmap mark,chrome;
- string folder,status="Ready to install."; int progress; bool completed; float scale=1,ox,oy;
- internal InstallerForm(){Text="ONIX Setup";FormBorderStyle=FormBorderStyle.Sizable;StartPosition=FormStartPosition.CenterScreen;AutoScaleMode=AutoScaleMode.None;BackColor=Color.Black;DoubleBuffered=true;SetStyle(ControlStyles.ResizeRedraw,true);ClientSize=new Size(840,680);folder=JalbeTro.Installation.ExistingFolder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Programs","ONIX"));mark=BrandAssets.Image("OnixMark.png");chrome=BrandAssets.Image("OnixChrome.png");InstallButton=new SetupButton("Install",true);ChangeButton=new SetupButton("Change",false);DesktopShortcut=new ShortcutCheck();Controls.AddRange(new Control[]{InstallButton,ChangeButton,DesktopShortcut});Resize+=(_,__)=>LayoutDesign();LayoutDesign();}
+ string folder,status="Ready to install.",exe; int progress; bool completed; float scale=1,ox,oy; readonly CancellationTokenSource cancel=new CancellationTokenSource();
+ internal InstallerForm(){Text="ONIX Setup";FormBorderStyle=FormBorderStyle.Sizable;StartPosition=FormStartPosition.CenterScreen;AutoScaleMode=AutoScaleMode.None;BackColor=Color.Black;DoubleBuffered=true;SetStyle(ControlStyles.ResizeRedraw,true);ClientSize=new Size(840,680);folder=JalbeTro.Installation.ExistingFolder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Programs","ONIX"));mark=BrandAssets.Image("OnixMark.png");chrome=BrandAssets.Image("OnixChrome.png");InstallButton=new SetupButton("Install",true);ChangeButton=new SetupButton("Change",false);DesktopShortcut=new ShortcutCheck();Controls.AddRange(new Control[]{InstallButton,ChangeButton,DesktopShortcut});ChangeButton.Click+=(_,__)=>{using(var dialog=new FolderBrowserDialog{SelectedPath=folder})if(dialog.ShowDialog(this)==DialogResult.OK)InstallFolder=dialog.SelectedPath;};InstallButton.Click+=(_,__)=>{if(completed){Process.Start(new ProcessStartInfo(exe){UseShellExecute=false,WorkingDirectory=Path.GetDirectoryName(exe)});Close();}else Install();};FormClosed+=(_,__)=>cancel.Cancel();Resize+=(_,__)=>LayoutDesign();LayoutDesign();}
+ /// <summary>
+ /// Runs Action on the form's thread; reports that arrive after the window is gone are dropped.
+ /// </summary>
+ void OnForm(Action action){if(IsHandleCreated&&!IsDisposed)BeginInvoke(action);}
+ /// <summary>
+ /// The folder and shortcut choice are read on the form's thread before the worker starts. Any
+ /// failure, the shortcut step's included, shows its message and leaves Install ready to retry.
+ /// </summary>
+ void Install(){SetBusy(true);string target=folder;bool desktop=DesktopShortcut.Checked;var token=cancel.Token;Status="Checking required components.";ProgressValue=-1;
+  Task.Run(()=>{try{JalbeTro.Prerequisites.Ensure((value,message)=>OnForm(()=>{ProgressValue=value;Status=message;}),token);OnForm(()=>{Status="Installing ONIX.";ProgressValue=-1;});string written=Setup.WriteLauncher(target);Setup.RegisterUninstaller(target);Setup.Shortcuts(written,desktop,Environment.GetFolderPath(Environment.SpecialFolder.Programs),Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+   OnForm(()=>{exe=written;Status="ONIX is installed.";ProgressValue=100;Completed=true;SetBusy(false);});}catch(Exception ex){OnForm(()=>{Status=ex.Message;SetBusy(false);});}});}
  internal string InstallFolder{get{return folder;}set{folder=value;Invalidate();}}
  internal string Status{get{return status;}set{status=value;Invalidate();}}
  /// <summary>
@@ -39,5 +51,5 @@ internal sealed class InstallerForm : Form {
   // The status line carries the percent when it is known; the bar below shows the same value.
   TextAt(g,status+(progress>0&&progress<100&&!completed?"  "+progress+"%":""),13,FontStyle.Regular,muted,106,466,628,40);using(var track=new SolidBrush(Color.FromArgb(41,41,41)))using(var fill=new SolidBrush(white)){g.FillRectangle(track,106,516,628,5);if(progress>0)g.FillRectangle(fill,106,516,628*progress/100f,5);}
   TextAt(g,"Windows · Stable channel",12,FontStyle.Regular,muted,80,612,400,46);}
- protected override void Dispose(bool disposing){if(disposing){mark.Dispose();chrome.Dispose();}base.Dispose(disposing);}
+ protected override void Dispose(bool disposing){if(disposing){cancel.Dispose();mark.Dispose();chrome.Dispose();}base.Dispose(disposing);}
 }

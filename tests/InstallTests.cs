@@ -14,7 +14,7 @@ public class InstallTests : IDisposable {
  /// </summary>
  public InstallTests(){folder=Path.Combine(root,"ONIX");Environment.CurrentDirectory=root;Environment.SetEnvironmentVariable("XDG_DATA_HOME",Path.Combine(root,"data"));}
  public void Dispose(){Environment.CurrentDirectory=cwd;Environment.SetEnvironmentVariable("XDG_DATA_HOME",null);Registry.CurrentUser.DeleteSubKeyTree(Installation.RegistryPath,false);}
- static void LayRuntimes(string root){foreach(var f in new[]{Path.Combine(root,"dotnet","shared","Microsoft.WindowsDesktop.App","9.0.0","PresentationFramework.dll"),Path.Combine(root,"data","Microsoft","EdgeWebView","Application","120.0.0.0","msedgewebview2.exe")}){Directory.CreateDirectory(Path.GetDirectoryName(f));File.WriteAllText(f,"");}}
+ internal static void LayRuntimes(string root){foreach(var f in new[]{Path.Combine(root,"dotnet","shared","Microsoft.WindowsDesktop.App","9.0.0","PresentationFramework.dll"),Path.Combine(root,"data","Microsoft","EdgeWebView","Application","120.0.0.0","msedgewebview2.exe")}){Directory.CreateDirectory(Path.GetDirectoryName(f));File.WriteAllText(f,"");}}
  /// <summary>
  /// Presses Install and pumps messages until the worker hands the buttons back.
  /// </summary>

@@ -24,7 +24,7 @@ namespace JalbeTro {
       Action begin = () => { form.BeginWork(); var token = cancel.Token; Task.Run(() => {
         try {
           Action<int, string> report = (value, message) => onForm(() => form.Report(value, message));
-          var program = Update(folder, report, manifest => onForm(() => { form.TargetVersion = manifest["version"]; form.PackageBytes = long.Parse(manifest["size"]); }), bytes => onForm(() => form.DownloadedBytes = bytes), token);
+          var program = Update(folder, report, (version, size) => onForm(() => { form.TargetVersion = version; form.PackageBytes = size; }), bytes => onForm(() => form.DownloadedBytes = bytes), token);
           Prerequisites.Ensure(report, token);
           token.ThrowIfCancellationRequested();
           Process.Start(new ProcessStartInfo(program) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(program) }).Dispose();
@@ -37,18 +37,17 @@ namespace JalbeTro {
     /// Returns the full path of the program to start. A manifest whose version is not newer than the
     /// one saved in app leaves app as it is and downloads nothing.
     /// </summary>
-    internal static string Update(string folder, Action<int, string> report, Action<Dictionary<string, string>> found, Action<long> downloaded, CancellationToken token) {
+    internal static string Update(string folder, Action<int, string> report, Action<string, long> found, Action<long> downloaded, CancellationToken token) {
       report(-1, "Checking for updates.");
       var root = new Uri(BaseUrl); var app = Path.Combine(folder, "app"); var saved = Path.Combine(app, "manifest.txt");
       byte[] text = Fetch(new Uri(root, "manifest.txt"), null, token), signature = Fetch(new Uri(root, "manifest.sig"), null, token);
       using (var rsa = RSA.Create()) { rsa.FromXmlString(PublicKey); if (!rsa.VerifyData(text, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)) throw new InvalidDataException("The update information is not signed by ONIX."); }
       var manifest = Read(text); var current = File.Exists(saved) ? Read(File.ReadAllBytes(saved)) : null;
       if (current != null && new Version(manifest["version"]) <= new Version(current["version"])) return Path.Combine(app, current["program"]);
-      found(manifest);
+      long size = long.Parse(manifest["size"]); found(manifest["version"], size);
       // The package is unpacked beside app and swapped in whole, so a failure leaves the old app.
       var fresh = Path.Combine(folder, "app." + Guid.NewGuid().ToString("N")); var zip = fresh + ".zip"; var old = fresh + ".old";
       try {
-        long size = long.Parse(manifest["size"]);
         using (var output = File.Create(zip)) using (var sha = SHA256.Create()) {
           Fetch(new Uri(root, manifest["package"]), (buffer, count, total) => { if (total > size) throw new InvalidDataException("The downloaded update is damaged. Try again."); output.Write(buffer, 0, count); sha.TransformBlock(buffer, 0, count, null, 0); downloaded(total); report((int)(total * 90 / Math.Max(1, size)), "Downloading ONIX " + manifest["version"] + "."); }, token);
           sha.TransformFinalBlock(new byte[0], 0, 0);
